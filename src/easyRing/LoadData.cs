@@ -183,7 +183,7 @@ namespace easyRing
                 {
                     // This reads the service's own error and response fields, not the callback
                     // arguments.
-                    if (service.requestError == Mobiles24Services.ERROR.NONE)
+                    if (service.requestError == Mobiles24Services.ERROR.NO_ERROR)
                     {
                         Mobiles24Services service1 = new Mobiles24Services();
                         List<RingItem> listResults = new List<RingItem>();
