@@ -63,6 +63,7 @@ namespace easyRing.Tests
 
         public static void Ui(Action work)
         {
+            _ = RunningApp;
             PhoneHost.Program.OnUiThread(work);
         }
 
@@ -103,7 +104,6 @@ namespace easyRing.Tests
         /// <summary>Back to MainPage through another page, so its selection and preview are cleared.</summary>
         public static MainPage ToMainPage()
         {
-            _ = RunningApp;
             if (Ui(() => RunningApp.RootFrame.Content) is MainPage page)
             {
                 TapButton(page, 2);
