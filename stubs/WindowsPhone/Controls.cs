@@ -42,10 +42,6 @@ namespace System.Windows.Controls
         public string Text { get; set; }
     }
 
-    public class Image : FrameworkElement
-    {
-    }
-
     public class ProgressBar : Control
     {
     }
@@ -192,5 +188,5 @@ namespace System.Windows.Shapes
 
 namespace System.Windows.Media
 {
-    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped }
+    public enum MediaElementState { Closed, Buffering, Playing, Paused, Stopped }
 }

@@ -41,10 +41,6 @@ namespace System.Windows
         public Dispatcher Dispatcher { get; } = new Dispatcher();
     }
 
-    public class DependencyObject
-    {
-    }
-
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
     }
@@ -65,11 +61,11 @@ namespace System.Windows
             Y = y;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
+        public double X { get; }
+        public double Y { get; }
     }
 
-    public class UIElement : DependencyObject
+    public class UIElement
     {
         public double Opacity { get; set; } = 1;
         public Visibility Visibility { get; set; }
@@ -120,7 +116,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     /// <summary>Writes its caption and text to standard output and answers OK.</summary>
     public static class MessageBox
@@ -196,7 +192,7 @@ namespace System.Windows.Data
 
 namespace System.Windows.Markup
 {
-    public class XamlParseException : Exception
+    public class XamlReader
     {
     }
 }
