@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Xunit;
 using static easyRing.Tests.Phone;
@@ -129,21 +130,21 @@ namespace easyRing.Tests
             }
         }
 
-        [Fact]
-        public void PreviewOnMainPagePlaysTheStoresSampleAndStops()
+        /// <summary>
+        /// With nothing selected the play button says so; with the item at this index selected it
+        /// plays the source, and a second tap stops it and restores the play icon.
+        /// </summary>
+        private static void PreviewPlaysAndStops(PhoneApplicationPage page, string list, int index, string source)
         {
-            MainPage page = ToMainPage();
             MediaElement player = Named<MediaElement>(page, "mediaPlayer");
-
             int mark = Mark();
             TapButton(page, 0);
             Assert.Contains("未选择项目", OutputSince(mark));
 
-            Search(page, Amazon, "keys");
-            Ui(() => Named<ListBox>(page, "listboxSearch").SelectedIndex = 0);
+            Ui(() => Named<ListBox>(page, list).SelectedIndex = index);
             TapButton(page, 0);
-            WaitFor(() => player.CurrentState == MediaElementState.Playing, "the amazon sample playing");
-            Assert.Equal("http://www.amazon.com/sample?id=1004", Ui(() => player.Source.OriginalString));
+            WaitFor(() => player.CurrentState == MediaElementState.Playing, source + " playing");
+            Assert.Equal(source, Ui(() => player.Source.OriginalString));
             Assert.Equal("Images/stop_white.png", Icon(page));
             Assert.Equal(Visibility.Collapsed, Ui(() => Named<ProgressBar>(page, "mediaProgress").Visibility));
 
@@ -151,36 +152,24 @@ namespace easyRing.Tests
             WaitFor(() => player.CurrentState == MediaElementState.Stopped, "the preview stopped");
             Assert.Null(Ui(() => player.Source));
             Assert.Equal("Images/play_white.png", Icon(page));
+        }
 
+        [Fact]
+        public void PreviewOnMainPagePlaysTheStoresSampleAndStops()
+        {
+            MainPage page = ToMainPage();
+            Search(page, Amazon, "keys");
+            PreviewPlaysAndStops(page, "listboxSearch", 0, "http://www.amazon.com/sample?id=1004");
+
+            page = ToMainPage();
             Search(page, Mobiles24, "classic");
-            Ui(() => Named<ListBox>(page, "listboxSearch").SelectedIndex = 2);
-            TapButton(page, 0);
-            WaitFor(() => player.CurrentState == MediaElementState.Playing, "the mobiles24 preview playing");
-            Assert.Equal("http://www.mobiles24.com/metapreview.php?cat=3&loc=1006", Ui(() => player.Source.OriginalString));
-            TapButton(page, 0);
-            Assert.Equal("Images/play_white.png", Icon(page));
+            PreviewPlaysAndStops(page, "listboxSearch", 2, "http://www.mobiles24.com/metapreview.php?cat=3&loc=1006");
         }
 
         [Fact]
         public void PreviewOnBrowsePagePlaysAndStops()
         {
-            BrowsePage page = Browse(Reggae);
-            MediaElement player = Named<MediaElement>(page, "mediaPlayer");
-
-            int mark = Mark();
-            TapButton(page, 0);
-            Assert.Contains("未选择项目", OutputSince(mark));
-
-            Ui(() => Named<ListBox>(page, "listboxBrowse").SelectedIndex = 1);
-            TapButton(page, 0);
-            WaitFor(() => player.CurrentState == MediaElementState.Playing, "the preview playing");
-            Assert.Equal("http://www.mobiles24.com/metapreview.php?cat=3&loc=1002", Ui(() => player.Source.OriginalString));
-            Assert.Equal("Images/stop_white.png", Icon(page));
-            Assert.Equal(Visibility.Collapsed, Ui(() => Named<ProgressBar>(page, "mediaProgress").Visibility));
-
-            TapButton(page, 0);
-            WaitFor(() => player.CurrentState == MediaElementState.Stopped, "the preview stopped");
-            Assert.Equal("Images/play_white.png", Icon(page));
+            PreviewPlaysAndStops(Browse(Reggae), "listboxBrowse", 1, "http://www.mobiles24.com/metapreview.php?cat=3&loc=1002");
         }
     }
 }
