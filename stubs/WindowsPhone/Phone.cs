@@ -4,6 +4,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -243,12 +245,39 @@ namespace Microsoft.Phone.Marketplace
 
 namespace System.IO.IsolatedStorage
 {
-    /// <summary>The application's settings, held in memory.</summary>
+    /// <summary>
+    /// The application's settings, kept in a file of the app's isolated store as on the phone:
+    /// read on first use and written at each set, each value with its type, so they survive a
+    /// restart.
+    /// </summary>
     public sealed class IsolatedStorageSettings
     {
+        private const string FileName = "ApplicationSettings";
+        private static readonly Lazy<IsolatedStorageSettings> settings = new Lazy<IsolatedStorageSettings>(() => new IsolatedStorageSettings());
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public static IsolatedStorageSettings ApplicationSettings { get; } = new IsolatedStorageSettings();
+        private IsolatedStorageSettings()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!store.FileExists(FileName))
+                    return;
+                using (var reader = new BinaryReader(store.OpenFile(FileName, FileMode.Open)))
+                {
+                    for (int count = reader.ReadInt32(); count > 0; count--)
+                    {
+                        string key = reader.ReadString();
+                        Type type = Type.GetType(reader.ReadString());
+                        values[key] = Convert.ChangeType(reader.ReadString(), type, CultureInfo.InvariantCulture);
+                    }
+                }
+            }
+        }
+
+        public static IsolatedStorageSettings ApplicationSettings
+        {
+            get { return settings.Value; }
+        }
 
         public bool Contains(string key)
         {
@@ -258,7 +287,21 @@ namespace System.IO.IsolatedStorage
         public object this[string key]
         {
             get { return values[key]; }
-            set { values[key] = value; }
+            set
+            {
+                values[key] = value;
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (var writer = new BinaryWriter(store.OpenFile(FileName, FileMode.Create)))
+                {
+                    writer.Write(values.Count);
+                    foreach (KeyValuePair<string, object> pair in values)
+                    {
+                        writer.Write(pair.Key);
+                        writer.Write(pair.Value.GetType().FullName);
+                        writer.Write(Convert.ToString(pair.Value, CultureInfo.InvariantCulture));
+                    }
+                }
+            }
         }
     }
 }
