@@ -131,6 +131,7 @@ namespace easyRing
             {
                 ExplorerItem itemUnselected = (ExplorerItem)e.RemovedItems[0];
                 itemUnselected.Check = "";
+                selectedToDeleteIndex = -1;
             }
 
             if (e.AddedItems.Count == 1)
@@ -354,6 +355,10 @@ namespace easyRing
                             (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = play_uri;
                             using (var isolatedFile = IsolatedStorageFile.GetUserStoreForApplication())
                             {
+                                // A clip that ended by itself leaves its stream open; it is closed
+                                // before the next one is opened.
+                                if (mediaStream != null)
+                                    mediaStream.Close();
                                 // FileShare.ReadWrite lets the file stay open for playback while
                                 // other code touches it. Disposing the store here leaves
                                 // mediaStream open until stop or navigation.
@@ -386,6 +391,8 @@ namespace easyRing
             }
             catch (Exception exc)
             {
+                (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = new Uri("Images/play_white.png", UriKind.Relative);
+                MessageBox.Show(exc.Message);
             }
         }
 

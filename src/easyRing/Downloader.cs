@@ -14,6 +14,7 @@ namespace easyRing
             public Stream stream;
             public int downloadID;
             public string fileID;
+            public IsolatedStorageFileStream file;
             public ReadRequest(int downloadID, Stream stream, string fileID)
             {
                 this.stream = stream;
@@ -201,7 +202,7 @@ namespace easyRing
                         // The next read reuses the shared threadData buffer. This holds only while
                         // one read chain is alive at a time, which the downloadCount check
                         // enforces.
-                        stream.BeginRead(threadData, 0, BUFFER_SIZE, new AsyncCallback(ReadByteAsync), new ReadRequest(reqState.downloadID, stream, reqState.fileID));
+                        stream.BeginRead(threadData, 0, BUFFER_SIZE, new AsyncCallback(ReadByteAsync), new ReadRequest(reqState.downloadID, stream, reqState.fileID) { file = reqState.file });
                     }
                     else
                     {
@@ -256,13 +257,10 @@ namespace easyRing
             }
             else
             {
-                // A stale chain still closes the shared file, so the superseded download's file
-                // handle is released.
-                if (threadFile != null)
-                {
-                    threadFile.Close();
-                    threadFile = null;
-                }
+                // A stale chain closes its own file and response stream, so the superseded
+                // download's handles are released and a newer chain's file stays open.
+                reqState.file.Close();
+                reqState.stream.Close();
             }
         }
 
@@ -283,17 +281,20 @@ namespace easyRing
                 {
                     threadResponse = (HttpWebResponse)request.EndGetResponse(res);
                     threadStream = threadResponse.GetResponseStream();
+                    // A server that ignores the Range header answers 200 with the whole file.
+                    bool ranged = threadResponse.StatusCode == HttpStatusCode.PartialContent;
+                    if (ranged == false) { downloadedBytes = 0; }
 
                     String fileName = reqState.filename + ".mp3";
                     using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         // Append mode places the ranged response after the bytes already on disk.
                         // For example, a 40000-byte partial file plus a response starting at byte
-                        // 40000 gives one continuous file.
-                        threadFile = new IsolatedStorageFileStream(fileName, FileMode.Append, file);
+                        // 40000 gives one continuous file. A whole file replaces the partial one.
+                        threadFile = new IsolatedStorageFileStream(fileName, ranged ? FileMode.Append : FileMode.Create, file);
                         // The first read starts the ReadByteAsync chain. Every later read is
                         // issued from inside that callback.
-                        threadStream.BeginRead(threadData, 0, BUFFER_SIZE, new AsyncCallback(ReadByteAsync), new ReadRequest(reqState.downloadID, threadStream, reqState.filename));
+                        threadStream.BeginRead(threadData, 0, BUFFER_SIZE, new AsyncCallback(ReadByteAsync), new ReadRequest(reqState.downloadID, threadStream, reqState.filename) { file = threadFile });
                     }
                 }
                 catch (Exception err)
@@ -350,11 +351,13 @@ namespace easyRing
                         String downurl = null;
 
                         // The address is taken from "URL=http". Skipping 4 characters drops "URL="
-                        // and keeps everything from "http" to the end of the page text.
+                        // and keeps "http..." up to the quote, bracket or space where the page's
+                        // markup goes on, or to the end of the page text.
                         int find = htmlString.IndexOf("URL=http");
                         if (find >= 0)
                         {
-                            downurl = htmlString.Substring(find + 4);
+                            int findEnd = htmlString.IndexOfAny(new char[] { '"', '\'', '<', '>', ' ', '\t', '\r', '\n' }, find);
+                            downurl = findEnd < 0 ? htmlString.Substring(find + 4) : htmlString.Substring(find + 4, findEnd - find - 4);
                             // Only these five percent escapes are turned back into characters. Any
                             // other escape stays as it is in the address.
                             downurl = downurl.Replace("%3A", ":");
@@ -399,6 +402,7 @@ namespace easyRing
                     }
                     else
                     {
+                        response.Close();
                         downloadedBytes = 0;
                         threadRequest = null;
                         threadResponse = null;
@@ -423,6 +427,7 @@ namespace easyRing
                 }
                 catch (Exception err)
                 {
+                    if (response != null) response.Close();
                     if (App.isDeactivated == false)
                     {
                         pauseDownload = true;

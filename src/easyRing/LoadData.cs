@@ -158,7 +158,7 @@ namespace easyRing
             try
             {
                 // started stops requests from overlapping. It is set after a request is sent and
-                // cleared only once a page's items have been added.
+                // cleared once a page's items have been added, or the page is empty or fails.
                 if (!started)
                 {
                     fnStart();
@@ -217,12 +217,14 @@ namespace easyRing
                             // ends.
                             MessageBox.Show("未找到项目!        ");
                             fnStop();
+                            started = false;
                         }
              
                     }
                     else
                     {
                         fnStop();
+                        started = false;
                     }
                 }
                 catch (Exception ex)

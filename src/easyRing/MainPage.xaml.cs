@@ -53,6 +53,7 @@ namespace easyRing
             FrameworkDispatcher.Update();
             mediaPlayer.Stop();
             mediaPlayer.Source = null;
+            mediaProgress.Visibility = Visibility.Collapsed;
 
             // Clearing both selections lets the same item be picked again on return; otherwise
             // FolderListBox would not raise SelectionChanged and could not navigate to BrowsePage
@@ -248,16 +249,18 @@ namespace easyRing
 
                 
                 s.Close();
+                response.Close();
 
                 string link = null;
 
-                // The preview address is taken from "URL=http" to the end of the body, so anything
-                // after it is kept as part of the link.
+                // The preview address is taken from "URL=http" to the quote, bracket or space where
+                // the page's markup goes on, or to the end of the body.
                 int indSrc = str.IndexOf("URL=http");
                 if (indSrc >= 0)
                 {
                     // Skipping 4 characters drops "URL=" and keeps "http...".
-                    link = str.Substring(indSrc + 4);
+                    int indEnd = str.IndexOfAny(new char[] { '"', '\'', '<', '>', ' ', '\t', '\r', '\n' }, indSrc);
+                    link = indEnd < 0 ? str.Substring(indSrc + 4) : str.Substring(indSrc + 4, indEnd - indSrc - 4);
                     link = link.Replace("%3A", ":");
                     link = link.Replace("%2F", "/");
                     link = link.Replace("%3F", "?");
@@ -265,9 +268,11 @@ namespace easyRing
                     link = link.Replace("%26", "&");
 
                     // If no link is found, nothing is played and the progress indicator stays
-                    // visible.
+                    // visible. A preview stopped, or a page left, before the link came has hidden
+                    // the indicator, and then nothing is played either.
                     Deployment.Current.Dispatcher.BeginInvoke(delegate
                     {
+                        if (mediaProgress.Visibility != Visibility.Visible) return;
 
                         FrameworkDispatcher.Update();
                         mediaPlayer.Volume = 1.0;
@@ -280,11 +285,15 @@ namespace easyRing
 
                 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
-
-
+                if (response != null) response.Close();
+                Deployment.Current.Dispatcher.BeginInvoke(delegate
+                {
+                    mediaProgress.Visibility = Visibility.Collapsed;
+                    ((ApplicationBarIconButton)(ApplicationBar.Buttons[0])).IconUri = new Uri("Images/play_white.png", UriKind.RelativeOrAbsolute);
+                    MessageBox.Show(ex.Message);
+                });
             }
 
         }

@@ -59,6 +59,8 @@ namespace easyRing
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
+                requestError = ERROR.EXC_ERROR;
+                Deployment.Current.Dispatcher.BeginInvoke(() => fnRequestCompleted("", requestError));
             }
         }
 
@@ -87,6 +89,7 @@ namespace easyRing
                 ResStream.Read(buffer, 0, (int)ContentLength);
                 ResStream.Close();
                 ResStream.Dispose();
+                response.Close();
 
                 // Place the operation back on the UI thread
                 string strReseponse = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(buffer, 0, (int)ContentLength);
@@ -97,6 +100,7 @@ namespace easyRing
             catch (Exception exc)
             {
                 // On any failure the callback gets an empty string with EXC_ERROR.
+                if (response != null) response.Close();
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                        {
                            requestError = Mobiles24Services.ERROR.EXC_ERROR;
@@ -106,14 +110,14 @@ namespace easyRing
         }
 
         /// <summary>
-        /// Sends msg as a query value without URL encoding. Failures are ignored, so error
-        /// reporting can never raise an error itself.
+        /// Sends msg as an escaped query value. Failures are ignored, so error reporting can never
+        /// raise an error itself.
         /// </summary>
         public static void SendErrorMessage(string msg)
         {
             try
             {
-                string url = "http://203.0.113.10/request.php?ID=easyTube&content=" + msg;
+                string url = "http://203.0.113.10/request.php?ID=easyTube&content=" + Uri.EscapeDataString(msg);
                 // Setup the web request that will be used to access the REST service
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(new Uri(url));
                 // Set the Method property which is needed to call the
@@ -150,6 +154,7 @@ namespace easyRing
                 ResStream.Read(buffer, 0, (int)ContentLength);
                 ResStream.Close();
                 ResStream.Dispose();
+                response.Close();
 
                 string strReseponse = System.Text.Encoding.GetEncoding("utf-8").GetString(buffer, 0, (int)ContentLength);
 

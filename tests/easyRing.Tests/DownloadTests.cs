@@ -89,6 +89,18 @@ namespace easyRing.Tests
             Assert.Equal("Четыре Сезона", ReadStoreText("1.pls").Split('\n')[0].TrimEnd());
             Assert.Equal(new[] { "Moonlight Sonata Ring", "Четыре Сезона" }, Downloaded().OrderBy(title => title, StringComparer.Ordinal));
             Assert.False(StoreHas("download.list"));
+
+            // The sample's address ends where the product page's markup goes on.
+            page = ToMainPage();
+            Search(page, Amazon, "keys");
+            byte[] audio = Fetch(AmazonSample + "1005");
+            using (new OtherSite(url => url == AmazonSample + "1005" ? audio : ProductPage("1005")))
+            {
+                Ui(() => Named<ListBox>(page, "listboxSearch").SelectedIndex = 1);
+                TapButton(page, 1);
+                WaitFor(() => Model.DownloadingItems.Count == 0 && Model.DownloadedItems.Count == 3, "the download from a page with markup after the address");
+            }
+            Assert.Equal(audio, ReadStore("2.mp3"));
         }
 
         [Fact]
@@ -142,6 +154,18 @@ namespace easyRing.Tests
             WaitFor(() => Model.DownloadingItems.Count == 0, "the resumed download");
             Assert.Equal(audio, ReadStore("0.mp3"));
             Assert.Equal("Für Elise Tone", ReadStoreText("0.pls").Split('\n')[0].TrimEnd());
+
+            // A server that ignores the range sends the whole file, which replaces the partial one.
+            ClearStore();
+            WriteStore("0.mp3", audio.Take(20000).ToArray());
+            Restore(Line("1005", "loc=1005", "Für Elise Tone", "mobiles24"));
+            DownloadPage page = OpenDownloadPage();
+            using (new OtherSite(url => audio))
+            {
+                TapRow<StackPanel>(page, "panelItem_ManipulationCompleted", "1005");
+                WaitFor(() => Model.DownloadingItems.Count == 0, "the download that ignored the range");
+            }
+            Assert.Equal(audio, ReadStore("0.mp3"));
         }
 
         [Fact]
@@ -216,6 +240,17 @@ namespace easyRing.Tests
             TapButton(page, 1);
             TapButton(page, 2);
             Assert.Equal(3, OutputSince(mark).Split("未选择项目").Length - 1);
+
+            // A selection that leaving the page cleared is none on return.
+            Ui(() => list.SelectedIndex = 0);
+            Ui(() => RunningApp.RootFrame.Navigate(new Uri("/MainPage.xaml", UriKind.Relative)));
+            Settle();
+            Ui(() => RunningApp.RootFrame.GoBack());
+            Settle();
+            mark = Mark();
+            TapButton(page, 2);
+            Assert.Contains("未选择项目", OutputSince(mark));
+            Assert.Equal(new[] { "Ding Message" }, Downloaded());
 
             Ui(() => list.SelectedIndex = 0);
             TapButton(page, 0);

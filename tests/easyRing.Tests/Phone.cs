@@ -6,8 +6,10 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using easyRing;
@@ -214,6 +216,53 @@ namespace easyRing.Tests
             _ = RunningApp;
             using (var client = new HttpClient(new HttpClientHandler { Proxy = WebRequest.DefaultWebProxy }))
                 return client.GetByteArrayAsync(url).Result;
+        }
+
+        /// <summary>
+        /// While in use, the web proxy is a site of the test's own: every request gets 200 and the
+        /// whole body that answer gives for its address, whatever range it asks for.
+        /// </summary>
+        public sealed class OtherSite : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly IWebProxy proxy;
+
+            public OtherSite(Func<string, byte[]> answer)
+            {
+                _ = RunningApp;
+                proxy = WebRequest.DefaultWebProxy;
+                listener.Start();
+                Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = await listener.AcceptTcpClientAsync())
+                        {
+                            NetworkStream stream = client.GetStream();
+                            var reader = new StreamReader(stream, Encoding.ASCII);
+                            string url = reader.ReadLine().Split(' ')[1];
+                            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                            byte[] body = answer(url);
+                            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
+                            stream.Write(body);
+                        }
+                    }
+                });
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            }
+
+            public void Dispose()
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                listener.Stop();
+            }
+        }
+
+        /// <summary>A store product page whose markup goes on after the sample's address.</summary>
+        public static byte[] ProductPage(string id)
+        {
+            return Encoding.UTF8.GetBytes("<html><head><meta http-equiv=\"refresh\" content=\"0;URL="
+                + Uri.EscapeDataString("http://www.amazon.com/sample?id=" + id) + "\" /></head><body>Listen</body></html>");
         }
 
         /// <summary>Standard output, kept for the tests to read while it is still written.</summary>

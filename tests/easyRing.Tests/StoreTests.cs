@@ -160,6 +160,9 @@ namespace easyRing.Tests
             MainPage page = ToMainPage();
             Search(page, Amazon, "keys");
             PreviewPlaysAndStops(page, "listboxSearch", 0, "http://www.amazon.com/sample?id=1004");
+            // The sample's address ends where the product page's markup goes on.
+            using (new OtherSite(url => ProductPage("1004")))
+                PreviewPlaysAndStops(ToMainPage(), "listboxSearch", 0, "http://www.amazon.com/sample?id=1004");
 
             page = ToMainPage();
             Search(page, Mobiles24, "classic");
