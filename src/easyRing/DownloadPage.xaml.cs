@@ -316,16 +316,15 @@ namespace easyRing
 
         /// <summary>
         /// The button icon works as the state flag. If it shows play, pressing it starts a preview;
-        /// otherwise it stops playback. The variable names are swapped: play_uri holds the stop
-        /// icon.
+        /// otherwise it stops playback.
         /// </summary>
         private void appbar_play_Click(object sender, EventArgs e)
         {
             try
             {
-                Uri play_uri = new Uri("Images/stop_white.png", UriKind.Relative);
-                Uri stop_uri = new Uri("Images/play_white.png", UriKind.Relative);
-                if ((ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri == stop_uri)
+                Uri stop_uri = new Uri("Images/stop_white.png", UriKind.Relative);
+                Uri play_uri = new Uri("Images/play_white.png", UriKind.Relative);
+                if ((ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri == play_uri)
                 {
                     bool bPlay = true;
                     // Stopping the phone's background music needs the user's consent. If the user
@@ -352,7 +351,7 @@ namespace easyRing
                     {
                         if (bPlay)
                         {
-                            (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = play_uri;
+                            (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = stop_uri;
                             using (var isolatedFile = IsolatedStorageFile.GetUserStoreForApplication())
                             {
                                 // A clip that ended by itself leaves its stream open; it is closed
@@ -375,7 +374,7 @@ namespace easyRing
                 }
                 else
                 {
-                    (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = stop_uri;
+                    (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = play_uri;
                     // stop
                     App.playingID++;
                     FrameworkDispatcher.Update();
