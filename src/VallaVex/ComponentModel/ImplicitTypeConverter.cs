@@ -26,7 +26,7 @@ namespace VallaVex.ComponentModel
 			if (typeConverter != null &&
 					typeConverter.CanConvertFrom (value.GetType ()))
 			{
-				return value = typeConverter.ConvertFrom (value);
+				return typeConverter.ConvertFrom (value);
 			}
 
 			return null;
