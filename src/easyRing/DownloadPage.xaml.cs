@@ -189,7 +189,6 @@ namespace easyRing
                     if (App.ViewModel.DownloadingItems[nIndex].ID.CompareTo(ID) == 0)
                         break;
                 }
-                int count = App.ViewModel.DownloadingItems.Count;
                 if (Downloader.isBusy == false && App.viewModel.DownloadingItems.Count > 0)
                 {
                     Downloader.TryAgain();

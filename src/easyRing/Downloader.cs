@@ -219,8 +219,7 @@ namespace easyRing
                             // "<fileID>.mp3" can be listed by name later.
                             IsolatedStorageFileStream nameStream = new IsolatedStorageFileStream(reqState.fileID + ".pls", FileMode.Create, file);
                             StreamWriter nameWriter = new StreamWriter(nameStream);
-                            String downloadname = App.viewModel.DownloadingItems[0].Title;
-                            nameWriter.WriteLine(downloadname);
+                            nameWriter.WriteLine(App.viewModel.DownloadingItems[0].Title);
                             nameWriter.Close();
                             nameStream.Close();
                         }

@@ -71,7 +71,6 @@ namespace easyRing
         private void GetByteAsyncRequest(IAsyncResult res)
         {
             HttpWebRequest request = ((Request)res.AsyncState).request;
-            int ID = ((Request)res.AsyncState).ID;
 
             HttpWebResponse response = null;
 
@@ -92,9 +91,8 @@ namespace easyRing
                 response.Close();
 
                 // Place the operation back on the UI thread
-                string strReseponse = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(buffer, 0, (int)ContentLength);
                 requestError = ERROR.NO_ERROR;
-                requestResponse = strReseponse;
+                requestResponse = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(buffer, 0, (int)ContentLength);
                 Deployment.Current.Dispatcher.BeginInvoke(() => fnRequestCompleted(requestResponse, requestError));
             }
             catch (Exception exc)
@@ -138,7 +136,6 @@ namespace easyRing
         private static void GetErrorAsyncRequest(IAsyncResult res)
         {
             HttpWebRequest request = ((Request)res.AsyncState).request;
-            int ID = ((Request)res.AsyncState).ID;
 
             HttpWebResponse response = null;
 
@@ -155,9 +152,6 @@ namespace easyRing
                 ResStream.Close();
                 ResStream.Dispose();
                 response.Close();
-
-                string strReseponse = System.Text.Encoding.GetEncoding("utf-8").GetString(buffer, 0, (int)ContentLength);
-
             }
             catch
             {
