@@ -276,13 +276,13 @@ namespace easyRing
                         }
                         
                         
-                        ItemViewModel IViewModel = new ItemViewModel();
-                        IViewModel.ID = listResults[cntItem].id;
-                        IViewModel.Title = listResults[cntItem].title;                  
-                        IViewModel.Rating=listResults[cntItem].rating;
-                        IViewModel.Uploader = listResults[cntItem].uploader;
-                        IViewModel.Info = listResults[cntItem].info;
-                        this.listItems.Add(IViewModel);
+                        ItemViewModel itemViewModel = new ItemViewModel();
+                        itemViewModel.ID = listResults[cntItem].id;
+                        itemViewModel.Title = listResults[cntItem].title;                  
+                        itemViewModel.Rating=listResults[cntItem].rating;
+                        itemViewModel.Uploader = listResults[cntItem].uploader;
+                        itemViewModel.Info = listResults[cntItem].info;
+                        this.listItems.Add(itemViewModel);
                     }
                     // stop runs first, then started is cleared, so the next fetch is allowed only
                     // after this page is fully added.
