@@ -148,8 +148,8 @@ namespace easyRing
             // The removed item loses its check image.
             if (e.RemovedItems.Count == 1)
             {
-                ItemViewModel selectedItem = (ItemViewModel)e.RemovedItems[0];
-                selectedItem.Check = "";
+                ItemViewModel itemUnselected = (ItemViewModel)e.RemovedItems[0];
+                itemUnselected.Check = "";
             }
             if (e.AddedItems.Count == 1)
             {
