@@ -355,7 +355,7 @@ namespace easyRing
                         int find = htmlString.IndexOf("URL=http");
                         if (find >= 0)
                         {
-                            int findEnd = htmlString.IndexOfAny(new char[] { '"', '\'', '<', '>', ' ', '\t', '\r', '\n' }, find);
+                            int findEnd = htmlString.IndexOfAny(Mobiles24Services.urlEndChars, find);
                             downurl = findEnd < 0 ? htmlString.Substring(find + 4) : htmlString.Substring(find + 4, findEnd - find - 4);
                             // Only these five percent escapes are turned back into characters. Any
                             // other escape stays as it is in the address.

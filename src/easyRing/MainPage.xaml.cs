@@ -259,7 +259,7 @@ namespace easyRing
                 if (indSrc >= 0)
                 {
                     // Skipping 4 characters drops "URL=" and keeps "http...".
-                    int indEnd = str.IndexOfAny(new char[] { '"', '\'', '<', '>', ' ', '\t', '\r', '\n' }, indSrc);
+                    int indEnd = str.IndexOfAny(Mobiles24Services.urlEndChars, indSrc);
                     link = indEnd < 0 ? str.Substring(indSrc + 4) : str.Substring(indSrc + 4, indEnd - indSrc - 4);
                     link = link.Replace("%3A", ":");
                     link = link.Replace("%2F", "/");

@@ -21,6 +21,11 @@ namespace easyRing
         private SearchCompletedParam fnRequestCompleted;
         public string requestResponse;
         public ERROR requestError;
+        /// <summary>
+        /// Where an address taken from a page's "URL=http" ends: the quote, bracket or space where
+        /// the page's markup goes on.
+        /// </summary>
+        public static readonly char[] urlEndChars = { '"', '\'', '<', '>', ' ', '\t', '\r', '\n' };
         #endregion
 
         #region Callback definition
